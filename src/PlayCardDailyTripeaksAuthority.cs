@@ -51,9 +51,9 @@ namespace Torrarex.Solitaire.TriPeaks
             //check the operations
             foreach (var op in action.Ops)
             {
-                var p = op.GetPile(CardOp.eMoveParams.dest);
+                var p = op.GetPile(CardOp.eMoveParams.Finish);
                 // Only a move onto a non-empty waste counts as a play for this check.
-                if (op.Opcode == CardOp.Op.Move && p.Type.Equals("Waste") && !p.Empty)
+                if (op.Opcode == CardOp.Op.MOVE && p.Type.Equals("Waste") && !p.Empty)
                 {
                     allowed = true;
                     break;

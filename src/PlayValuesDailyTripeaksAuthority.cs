@@ -71,15 +71,15 @@ namespace Torrarex.Solitaire.TriPeaks
             // determine if we ran this op
             foreach (var op in action.Ops)
             {
-                var p = op.GetPile(CardOp.eMoveParams.dest);
+                var p = op.GetPile(CardOp.eMoveParams.Finish);
 
                 // Skips moves that come from the stock; the card count is read at the count offset
                 // from the top of the waste.
-                if (op.Opcode == CardOp.Op.Move &&
+                if (op.Opcode == CardOp.Op.MOVE &&
                     p.Type.Equals("Waste") &&
-                    !op.GetPile(CardOp.eMoveParams.source).Type.Equals("Stock") &&
-                    p.Count > op.GetNumber(CardOp.eMoveParams.count) &&
-                    p.NthFromTop(op.GetNumber(CardOp.eMoveParams.count)).Value == ValueToPlay)
+                    !op.GetPile(CardOp.eMoveParams.Start).Type.Equals("Stock") &&
+                    p.Count > op.GetNumber(CardOp.eMoveParams.Number) &&
+                    p.NthFromTop(op.GetNumber(CardOp.eMoveParams.Number)).Value == ValueToPlay)
                 {
                     // and store extra data accordingly
                     action.Tag |= TAG_VALUEPLAYED;

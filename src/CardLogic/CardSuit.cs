@@ -1,0 +1,7 @@
+namespace Torrarex.CardLogic
+{
+    public enum CardSuit
+    {
+        csClubs, csDiamonds, csHearts, csSpades, csJoker
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torrarex.CardLogic
+{
+    public enum ChallengeType
+    {
+        Daily, AchieveScore, ClearBoards, PlayCard, PlayValues
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torrarex.CardLogic
+{
+    /// <summary>
+    /// A daily challenge won by reaching a score.
+    /// </summary>
+    public interface IAchieveScoreDailyAuthority
+    {
+    }
+}

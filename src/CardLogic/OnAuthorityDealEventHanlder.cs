@@ -1,0 +1,7 @@
+namespace Torrarex.CardLogic
+{
+    /// <summary>
+    /// Raised by an authority each time a deal is asked for.
+    /// </summary>
+    public delegate void OnAuthorityDealEventHanlder();
+}
