@@ -80,7 +80,7 @@ namespace Torrarex.CardLogic
         public Pile GetPile(string name)
         {
             Pile pile;
-            return name != null && _pilesByName.TryGetValue(name, out pile) ? pile : null;
+            return _pilesByName.TryGetValue(name, out pile) ? pile : null;
         }
 
         /// <summary>
