@@ -48,6 +48,7 @@ namespace Torrarex.Solitaire.TriPeaks
 
         public int FreeDeals; //Used to hold the number of free deals given to the player when completing a board (and not using the joker).
         protected int NumBoardsCompleted;
+        private int _resetCount; // bumped by Reset, so a delayed board count from the game before is dropped
         
         /// <summary>
         /// These two-way maps between index and pile are filled in Setup. Every lookup goes through
@@ -137,6 +138,7 @@ namespace Torrarex.Solitaire.TriPeaks
         public virtual void Reset()
         {
             CardSupply.ResetGame();
+            _resetCount++;
             RemoveWildCards();
             MaxCardsRemovedWithoutUsingStock = 0;
             _currentCardsRemovedWithoutUsingStock = 0;
@@ -556,7 +558,7 @@ namespace Torrarex.Solitaire.TriPeaks
                              // This check has a side effect. When the card being played is a King
                              // and it is the last card left across the three peak slots, the win
                              // is marked as won with a King.
-                             if (start.Top.Value == CardValue.cvKing && GetTableau(0).Count + GetFaceDown(0).Count
+                             if (start.Top.Value == CardValue.cvKing && IsPileAPeak(start) && GetTableau(0).Count + GetFaceDown(0).Count
                                  + GetTableau(1).Count + GetFaceDown(1).Count
                                  + GetTableau(2).Count + GetFaceDown(2).Count == 1)
                              {
@@ -774,13 +776,15 @@ namespace Torrarex.Solitaire.TriPeaks
                             }
                             else
                             {
-                                // The counter goes up 2250 ms later on a worker thread. Code that
-                                // reads NumBoardsCompleted right after the move still sees the old
-                                // value.
+                                // The counter goes up 2250 ms later on a worker thread, unless the
+                                // game was reset meanwhile. Code that reads NumBoardsCompleted right
+                                // after the move still sees the old value.
+                                int resetCount = _resetCount;
                                 Task.Run(async () =>
                                 {
                                     await Task.Delay(2250);
-                                    NumBoardsCompleted++;
+                                    if (resetCount == _resetCount)
+                                        NumBoardsCompleted++;
                                 });
                             }
                         }
