@@ -26,7 +26,7 @@ namespace Torrarex.Solitaire.TriPeaks
         {
             SuppressBonusAnimations = true;
 
-            if (param != null && param.ContainsKey(PlayCardDailyTripeaksAuthority.Key_CardToPlay))
+            if (param != null && param.ContainsKey(Key_CardToPlay))
             {
                 // Upper-cased so the value compares with card ToString output, and a leading "10"
                 // becomes "T".
@@ -90,14 +90,13 @@ namespace Torrarex.Solitaire.TriPeaks
             List<CardOp> hints = new List<CardOp>();
 
             //find the card value on tableau
-            var topmost = CardSupply.GetPile("Foundation");
             var foundit = false;
             var closestPile = 0;
             // Walks from the highest tableau index down and stops at the first matching top card.
             for (var i = 27; i >= 0; i--)
             {
-                var fish = CardSupply.GetPile("Tableau" + i);
-                if (!fish.Empty && fish.Top.ToString().Equals(CardToPlay))
+                var tableau = CardSupply.GetPile("Tableau" + i);
+                if (!tableau.Empty && tableau.Top.ToString().Equals(CardToPlay))
                 {
                     closestPile = i;
                     foundit = true;
@@ -122,10 +121,9 @@ namespace Torrarex.Solitaire.TriPeaks
 
         private string GetCardValue(string card)
         {
-            var test = 0;
             // Requires at least two characters, or Substring throws; for example "10H" parses "10"
             // and becomes "TH".
-            if (int.TryParse(card.Substring(0, 2), out test))
+            if (int.TryParse(card.Substring(0, 2), out _))
             {
                 //ten is either "10" or "TD"... convert "10" to "TD"
                 return "T" + card[card.Length - 1].ToString();

@@ -120,7 +120,6 @@ namespace Torrarex.Solitaire.TriPeaks
             List<CardOp> hints = new List<CardOp>();
 
             //find the card value on tableau
-            var topmost = CardSupply.GetPile("Foundation");
             var strings = new List<string>();
             strings.Add("CHALLENGE");
             // Collects every matching tableau top card into one CHALLENGE hint, from the highest
