@@ -14,7 +14,6 @@ namespace Torrarex.Solitaire.TriPeaks
     /// </summary>
     public class TriPeaksAuthority : IGameAuthority, IBonusAuthority
     {
-        // MAX_DEALS can now be changed dynamically.  Please use this property everywhere instead of 3.
         private const int TagChainnumber = 0x0000FFFF;
         /// <summary>
         /// Row i lists the two tableaus that cover tableau i, so tableau 0 is covered by 3 and 4.
@@ -31,6 +30,7 @@ namespace Torrarex.Solitaire.TriPeaks
         /// TotalDeals starts from this value in Setup and Reset.
         /// </summary>
         public int MaxDeals = 3;
+        // MAX_DEALS can now be changed dynamically.  Please use this property everywhere instead of 3.
         public virtual int MAX_DEALS
         {
             get
@@ -81,7 +81,7 @@ namespace Torrarex.Solitaire.TriPeaks
 
         public Supply CardSupply { get; private set; }
 
-        // TriPeaksAuthority is the "Arcade Mode" authority. TriPeaksChallengAuthority overrides this property to return true.
+        // TriPeaksAuthority is the "Arcade Mode" authority. IDailyTripeaksAuthority overrides this property to return true.
         public virtual bool IsChallenge { get { return false; } }
 
         public int NumPeaksCleared { get; private set; }
@@ -333,7 +333,7 @@ namespace Torrarex.Solitaire.TriPeaks
                 return 2;
             if (num < 18)
                 return 3;
-            return 4;
+            return TopRow;
             
         }
         /// <summary>
@@ -736,8 +736,8 @@ namespace Torrarex.Solitaire.TriPeaks
                     int num = GetTableauNum(start);
 
                     total += 100 + 200 * _chainNumber;
-                    // we use the top 16 bits of tag to avoid adding chain numbers repeatedly during Undo.  If the 
-                    // top bits are populated, then don't chain.
+                    // we use the low 16 bits of tag to avoid adding chain numbers repeatedly during Undo.  If the 
+                    // those bits are populated, then don't chain.
                     if ((action.Tag & TagChainnumber) == 0)
                     {
                       _chainNumber++;
@@ -1042,7 +1042,7 @@ namespace Torrarex.Solitaire.TriPeaks
             uint[] deck = new uint[CardSupply.Count];
 
             // Even though Stock doesn't really matter, the Stock Pile has the entire deck and the rest of the piles are empty.
-            // Since only piles with Cards are written into the deal script, we need to add the Starock pile. Otherwise all 
+            // Since only piles with Cards are written into the deal script, we need to add the Stock pile. Otherwise all 
             // cards are dumped into the Waste Pile on the deal which makes the offline player have a bad experience and also 
             // messes up loading other saved games.
             ProcessDealDataForPile("Stock", ref deck, ref script, ref currentIndex);
