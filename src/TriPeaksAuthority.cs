@@ -478,7 +478,7 @@ namespace Torrarex.Solitaire.TriPeaks
             
             if (triggerTips && OnTip != null)
             {
-                OnTip(this, (new TipEventArgs("Tips_TriPeaks_InvalidMove")));
+                OnTip(this, new TipEventArgs("Tips_TriPeaks_InvalidMove"));
             }
 
             return false;            
@@ -524,10 +524,8 @@ namespace Torrarex.Solitaire.TriPeaks
             // replay cannot bring in a different shuffle.
             if (op.Opcode == CardOp.Op.OPTION)
             {  // when loading a game off a script we need to be able to start the random number generator with the correct seed.
-                string op1 = op.GetDeck(CardOp.eDealParams.Left);
-                int i = CurrentDeal;
-                var pam = CardSupply.GetOption(ShuffleNumberToString(i));
-                if (op1 == pam)
+                string seed = op.GetDeck(CardOp.eDealParams.Left);
+                if (seed == CardSupply.GetOption(ShuffleNumberToString(CurrentDeal)))
                 {
                     return true;
                 }
@@ -884,8 +882,7 @@ namespace Torrarex.Solitaire.TriPeaks
                     if (WasteCanTakeCard(pileWaste, pile.Top))
                     {
                         CardOp co = new CardOp(CardSupply);
-                        var cards = new[] { "MOVE", pile.Name, pile.Name, "1" };
-                        co.Parse(cards);
+                        co.Parse(new[] { "MOVE", pile.Name, pile.Name, "1" });
                         hints.Add(co);
                     }
                 }
@@ -896,8 +893,7 @@ namespace Torrarex.Solitaire.TriPeaks
                 if (WasteCanTakeCard(pileWaste, pile.Top))
                 {
                     CardOp co = new CardOp(CardSupply);
-                    var cards = new[] { "MOVE", pile.Name, pile.Name, "1" };
-                    co.Parse(cards);
+                    co.Parse(new[] { "MOVE", pile.Name, pile.Name, "1" });
                     hints.Add(co);
                 }
             }
@@ -907,8 +903,7 @@ namespace Torrarex.Solitaire.TriPeaks
             if (!pile.Empty)
             {
                 CardOp co = new CardOp(CardSupply);
-                var cards = new[] { "MOVE", "Stock", "Stock", "1" };
-                co.Parse(cards);
+                co.Parse(new[] { "MOVE", "Stock", "Stock", "1" });
                 hints.Add(co);
             }
             if (hints.Count > 0)
@@ -928,17 +923,14 @@ namespace Torrarex.Solitaire.TriPeaks
                         // falls back to the first hint.
                         if (i >= hints.Count - 1)
                         {
-                            CardOp ret = hints[0];
-                            _lastHint = ret;
-                            return ret;
+                            _lastHint = hints[0];
+                            return _lastHint;
                         }
-                        CardOp ret2 = hints[i+1];
-                        _lastHint = ret2;
-                        return ret2;
+                        _lastHint = hints[i+1];
+                        return _lastHint;
                     }
-                    CardOp ret3 = hints[0];
-                    _lastHint = ret3;
-                    return ret3;
+                    _lastHint = hints[0];
+                    return _lastHint;
                 }
             }
             
