@@ -63,19 +63,10 @@ namespace Torrarex.Solitaire.TriPeaks.Tests
             // Peaks 0 and 1 go first: a King from the bottom row is then not the last peak card,
             // but the King that clears peak 2 is.
             var order = new[] { 18, 19, 20, 21, 22, 23, 24, 9, 10, 11, 12, 13, 14, 3, 4, 5, 6, 0, 1, 27, 26, 25, 17, 16, 15, 8, 7, 2 };
-            var cards = new List<(string, string)> { ("Waste", "6C") };
-            for (int k = 0; k < order.Length; k++)
-            {
-                char rank = "789TJQKA23456789TJQKA23432AK"[k];
-                string pile = (order[k] < 18 ? "FaceDown" : "Tableau") + order[k];
-                cards.Add((pile, rank.ToString() + "CDHS"[cards.Count(c => c.Item2[0] == rank)]));
-            }
-            var king = Start(new TriPeaksAuthority(), Board(cards.ToArray()));
-            foreach (int n in order.Take(20))
-                Assert.True(Play(king, n), "tableau " + n);
+            var king = Start(new TriPeaksAuthority(), ChainBoard("6C", order, "789TJQKA23456789TJQKA23432AK"));
+            PlayInOrder(king, order.Take(20));
             Assert.False(king.WonWithKing);
-            foreach (int n in order.Skip(20))
-                Assert.True(Play(king, n), "tableau " + n);
+            PlayInOrder(king, order.Skip(20));
             Assert.True(king.WonWithKing);
         }
 

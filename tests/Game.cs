@@ -66,12 +66,21 @@ namespace Torrarex.Solitaire.TriPeaks.Tests
         /// </summary>
         public static string ClearableBoard(params (string pile, string card)[] extra)
         {
-            var cards = new List<(string, string)> { ("Waste", "AC") };
-            for (int k = 0; k < ClearOrder.Length; k++)
+            return ChainBoard("AC", ClearOrder, "23456789TJQKA23456789TJQKA23", extra);
+        }
+
+        /// <summary>
+        /// The waste card; the k-th tableau of order then holds ranks[k], each rank's suits given
+        /// in the order clubs, diamonds, hearts, spades.
+        /// </summary>
+        public static string ChainBoard(string waste, int[] order, string ranks, params (string pile, string card)[] extra)
+        {
+            var cards = new List<(string, string)> { ("Waste", waste) };
+            for (int k = 0; k < order.Length; k++)
             {
-                char rank = "A23456789TJQK"[(k + 1) % 13];
-                char suit = "CDH"[cards.Count(c => c.Item2[0] == rank)];
-                int tableau = ClearOrder[k];
+                char rank = ranks[k];
+                char suit = "CDHS"[cards.Count(c => c.Item2[0] == rank)];
+                int tableau = order[k];
                 cards.Add(((tableau < 18 ? "FaceDown" : "Tableau") + tableau, rank.ToString() + suit));
             }
             return Board(cards.Concat(extra).ToArray());
@@ -113,8 +122,13 @@ namespace Torrarex.Solitaire.TriPeaks.Tests
         /// </summary>
         public static void PlayClearOrder(TriPeaksAuthority authority, int end = 28, int k = 0)
         {
-            for (; k < end; k++)
-                Assert.True(Play(authority, ClearOrder[k]), "tableau " + ClearOrder[k]);
+            PlayInOrder(authority, ClearOrder.Take(end).Skip(k));
+        }
+
+        public static void PlayInOrder(TriPeaksAuthority authority, IEnumerable<int> tableaus)
+        {
+            foreach (int n in tableaus)
+                Assert.True(Play(authority, n), "tableau " + n);
         }
 
         /// <summary>
