@@ -734,7 +734,7 @@ namespace Torrarex.Solitaire.TriPeaks
                     int num = GetTableauNum(start);
 
                     total += 100 + 200 * _chainNumber;
-                    // we use the low 16 bits of tag to avoid adding chain numbers repeatedly during Undo.  If the 
+                    // we use the low 16 bits of tag to avoid adding chain numbers repeatedly during Undo.  If
                     // those bits are populated, then don't chain.
                     if ((action.Tag & TagChainnumber) == 0)
                     {
